@@ -571,6 +571,12 @@ namespace AutoWakeUp
 		}		
 		#endregion
 		
+		[STAThread]
+		static void Main()
+		{
+			Application.Run(new AutoWakeUp());
+		}
+
 		//Constructor
 		public AutoWakeUp()
 		{
@@ -911,10 +917,10 @@ namespace AutoWakeUp
 
 		private void BUTT_DEL_Click(object sender, System.EventArgs e)
 		{
-			// Index 0 is removed again and again because each removal shifts the remaining
-			// selected indices.
+			// The last selected index is removed again and again, so no removal shifts a row that
+			// is still selected (Mono does not shift the remaining selected indices).
 			while ( this.LBOX_APPS.SelectedIndices.Count > 0 )
-				this.LBOX_APPS.Items.RemoveAt(this.LBOX_APPS.SelectedIndices[0]);
+				this.LBOX_APPS.Items.RemoveAt(this.LBOX_APPS.SelectedIndices[this.LBOX_APPS.SelectedIndices.Count - 1]);
 		}
 
 		private void TBOX_APPS_TextChanged(object sender, System.EventArgs e)
@@ -985,5 +991,23 @@ namespace AutoWakeUp
 		{
 			Process.Start("http://www.glyfx.com");
 		}
+	}
+
+	//RAS return and error codes
+	public enum RasReturn
+	{
+		SUCCESS = 0,
+		ERROR_BUFFER_TOO_SMALL = 603,
+		ERROR_LINE_BUSY = 676,
+		ERROR_NO_ANSWER = 678,
+		ERROR_AUTHENTICATION_FAILURE = 691,
+		ERROR_PPP_TIMEOUT = 718,
+		ERROR_PPP_NO_RESPONSE = 721
+	}
+
+	//RAS connection states
+	public enum RASCONNSTATE
+	{
+		RASCS_Connected = 0x2000
 	}
 }
