@@ -784,7 +784,14 @@ namespace AutoWakeUp
 					// This keeps the last path segment, e.g. "/files/a.zip" gives "a.zip". A URL
 					// ending in "/" gives an empty name.
 					file = file.Split('/')[file.Split('/').Length - 1];
-					download_client.DownloadFileAsync(new Uri(TBOX_DOWNLOAD.Text), TBOX_SAVEIN.Text + @"\" + file);
+					// WebClient raises its events through the synchronization context of the thread
+					// that starts the download. Starting it on the UI thread keeps the progress events
+					// from writing to the status box from several thread-pool threads at once, which
+					// Mono's controls do not survive.
+					this.Invoke((MethodInvoker)delegate
+					{
+						download_client.DownloadFileAsync(new Uri(TBOX_DOWNLOAD.Text), TBOX_SAVEIN.Text + @"\" + file);
+					});
 				}
 				catch ( Exception ex )
 				{

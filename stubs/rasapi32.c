@@ -7,15 +7,25 @@
  *   User=name        stored user name
  *   Password=secret  stored password
  *
- * Strings are ANSI (char), as Mono marshals CharSet.Auto.
+ * It keeps a table of connections. RasHangUp ends one and signals the events that
+ * RasConnectionNotification registered for it, through SetEvent of the kernel32 stand-in, which is
+ * preloaded. It prints a line to standard error for each thing that the real one would do to the
+ * line. Strings are ANSI (char), as Mono marshals CharSet.Auto.
  */
+#include <pthread.h>
+#include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <time.h>
 
 #define RAS_MaxEntryName 256
 #define UNLEN 256
 #define PWLEN 256
+#define MAX_CONNECTIONS 64
+#define MAX_EVENTS 8
+#define RASCN_Disconnection 2
+#define ERROR_INVALID_HANDLE 6
 #define ERROR_BUFFER_TOO_SMALL 603
 #define ERROR_CANNOT_FIND_PHONEBOOK_ENTRY 623
 
@@ -44,6 +54,43 @@ typedef struct
 	char user[UNLEN + 1];
 	char password[PWLEN + 1];
 } Entry;
+
+typedef struct
+{
+	uintptr_t handle;        /* 0: the slot is free */
+	char entry[RAS_MaxEntryName + 1];
+	void *events[MAX_EVENTS];
+	int eventCount;
+} Connection;
+
+int SetEvent(void *event);   /* kernel32 stand-in */
+
+static Connection connections[MAX_CONNECTIONS];
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+
+static void note(const char *entry, const char *what)
+{
+	time_t now = time(NULL);
+	char at[32];
+	strftime(at, sizeof at, "%H:%M:%S", localtime(&now));
+	fprintf(stderr, "rasapi32 stand-in %s: %s: %s\n", at, entry, what);
+}
+
+/* Call with the lock held. */
+static Connection *connection(void *handle)
+{
+	for ( int i = 0; handle && i < MAX_CONNECTIONS; i++ )
+		if ( connections[i].handle == (uintptr_t)handle ) return &connections[i];
+	return NULL;
+}
+
+/* Ends a connection and signals its registered events. Call with the lock held. */
+static void end_connection(Connection *c, const char *why)
+{
+	note(c->entry, why);
+	for ( int i = 0; i < c->eventCount; i++ ) SetEvent(c->events[i]);
+	c->handle = 0;
+}
 
 /* Reads the phonebook into a new array (free it); returns the number of entries. */
 static int read_phonebook(Entry **out)
@@ -116,4 +163,22 @@ int RasGetEntryDialParams(const char *phonebook, RASDIALPARAMS *p, int *lpfPassw
 	strcpy(p->szUserName, e.user);
 	*lpfPassword = e.password[0] != 0;
 	return 0;
+}
+
+int RasConnectionNotification(void *handle, void *event, int flags)
+{
+	pthread_mutex_lock(&lock);
+	Connection *c = connection(handle);
+	if ( c && (flags & RASCN_Disconnection) && c->eventCount < MAX_EVENTS ) c->events[c->eventCount++] = event;
+	pthread_mutex_unlock(&lock);
+	return c ? 0 : ERROR_INVALID_HANDLE;
+}
+
+int RasHangUp(void *handle)
+{
+	pthread_mutex_lock(&lock);
+	Connection *c = connection(handle);
+	if ( c ) end_connection(c, "hung up");
+	pthread_mutex_unlock(&lock);
+	return c ? 0 : ERROR_INVALID_HANDLE;
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -8,27 +9,37 @@ using Xunit;
 
 namespace AutoWakeUp.Tests
 {
-	// Runs the program's form as Main does, on a UI thread of its own, with a phonebook of the test's.
+	// Runs the program's form as Main does, with a phonebook of the test's. All forms run on one UI
+	// thread, one after another, since Mono posts WebClient's events to the first UI thread.
 	sealed class FormHost : IDisposable
 	{
+		static readonly BlockingCollection<FormHost> starts = new BlockingCollection<FormHost>();
 		public global::AutoWakeUp.AutoWakeUp Form;
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-		readonly Thread ui;
+		readonly ManualResetEvent shown = new ManualResetEvent(false), closed = new ManualResetEvent(false);
+
+		static FormHost()
+		{
+			var ui = new Thread(() =>
+			{
+				foreach ( var host in starts.GetConsumingEnumerable() )
+				{
+					host.Form = new global::AutoWakeUp.AutoWakeUp();
+					host.Form.Shown += (s, e) => host.shown.Set();
+					Application.Run(host.Form);
+					host.closed.Set();
+				}
+			}) { IsBackground = true };
+			ui.SetApartmentState(ApartmentState.STA);
+			ui.Start();
+		}
 
 		public FormHost(string phonebook)
 		{
 			Directory.CreateDirectory(Dir);
 			WritePhonebook(phonebook);
 			Environment.SetEnvironmentVariable("RASPHONEBOOK", Path.Combine(Dir, "rasphone.pbk"));
-			var shown = new ManualResetEvent(false);
-			ui = new Thread(() =>
-			{
-				Form = new global::AutoWakeUp.AutoWakeUp();
-				Form.Shown += (s, e) => shown.Set();
-				Application.Run(Form);
-			});
-			ui.SetApartmentState(ApartmentState.STA);
-			ui.Start();
+			starts.Add(this);
 			Assert.True(shown.WaitOne(20000), "the window did not open");
 		}
 
@@ -38,12 +49,12 @@ namespace AutoWakeUp.Tests
 
 		public void Do(Action action) => Form.Invoke(action);
 
-		public bool WaitClosed(int ms) => ui.Join(ms);
+		public bool WaitClosed(int ms) => closed.WaitOne(ms);
 
 		public void Dispose()
 		{
-			if ( ui.IsAlive ) Do(() => Form.Close());
-			ui.Join(20000);
+			if ( !closed.WaitOne(0) ) Do(() => Form.Close());
+			closed.WaitOne(20000);
 			Directory.Delete(Dir, true);
 		}
 	}
