@@ -691,9 +691,9 @@ namespace AutoWakeUp
 					// This blocks until rasDialCallBack signals a connection or an error.
 					// FormClosing also sets the event, so closing the form releases this wait.
 					dial_end_arevent.WaitOne();
-					// When the wait ended because of Exit, the loop stops without retrying or
-					// hanging up here.
-					if ( butt_exit_clicked ) break;
+					// When the wait ended because of Exit, the run stops without retrying,
+					// hanging up or starting the programs here.
+					if ( butt_exit_clicked ) return;
 					//if dialing failed then hang up
 					if ( dial_res != RasReturn.SUCCESS )
 					{
@@ -827,16 +827,21 @@ namespace AutoWakeUp
 		{
 			UnregisterWait(rwt_handle);
 			//Cancel Download
-			if ( download_client.IsBusy )
+			// This runs on the UI thread, after the progress events queued there, so that they
+			// and this message do not write to the status box at once.
+			this.BeginInvoke((MethodInvoker)delegate
 			{
-				this.TBOX_STATUS.Text += " - Download canceled, Connection disconnected on : " 
-				+ System.DateTime.Now.ToString();
-				// The completion handler is detached before cancelling. That stops the cancelled
-				// download from appending an abort message or calling RasHangUp on a connection
-				// that is already gone.
-				download_client.DownloadFileCompleted-=new AsyncCompletedEventHandler(this.download_client_DownloadFileCompleted);
-				download_client.CancelAsync();
-			}
+				if ( download_client.IsBusy )
+				{
+					this.TBOX_STATUS.Text += " - Download canceled, Connection disconnected on : " 
+					+ System.DateTime.Now.ToString();
+					// The completion handler is detached before cancelling. That stops the cancelled
+					// download from appending an abort message or calling RasHangUp on a connection
+					// that is already gone.
+					download_client.DownloadFileCompleted-=new AsyncCompletedEventHandler(this.download_client_DownloadFileCompleted);
+					download_client.CancelAsync();
+				}
+			});
 			//Check for exit state
 			if ( !this.butt_exit_clicked )
 			{

@@ -6,8 +6,13 @@
  *   [Entry name]
  *   User=name        stored user name
  *   Password=secret  stored password
+ *   Answer=busy      what the far end does when it is dialed now: connect (the default), busy,
+ *                    noanswer, timeout, noresponse or nodialtone
  *
- * It keeps a table of connections. RasHangUp ends one and signals the events that
+ * The far end accepts only the entry's User with its Password. RasDial dials on a thread of its
+ * own for about a second and tells the outcome to a RasDialFunc1 notifier. While a connection
+ * stands, its entry is read again about once a second: when the entry is gone, or its Answer is no
+ * longer connect, the far end has hung up. It keeps a table of connections. RasHangUp ends one and signals the events that
  * RasConnectionNotification registered for it, through SetEvent of the kernel32 stand-in, which is
  * preloaded. It prints a line to standard error for each thing that the real one would do to the
  * line. Strings are ANSI (char), as Mono marshals CharSet.Auto.
@@ -26,8 +31,31 @@
 #define MAX_EVENTS 8
 #define RASCN_Disconnection 2
 #define ERROR_INVALID_HANDLE 6
+#define ERROR_INVALID_PARAMETER 87
+#define WM_RASDIALEVENT 0xCCCD
+#define RASCS_ConnectDevice 2
+#define RASCS_Connected 0x2000
 #define ERROR_BUFFER_TOO_SMALL 603
 #define ERROR_CANNOT_FIND_PHONEBOOK_ENTRY 623
+#define ERROR_LINE_BUSY 676
+#define ERROR_NO_ANSWER 678
+#define ERROR_NO_DIALTONE 680
+#define ERROR_AUTHENTICATION_FAILURE 691
+#define ERROR_PPP_TIMEOUT 718
+#define ERROR_PPP_NO_RESPONSE 721
+
+static const struct { const char *answer; int error; const char *text; } outcomes[] =
+{
+	{ "busy", ERROR_LINE_BUSY, "The line is busy." },
+	{ "noanswer", ERROR_NO_ANSWER, "The remote computer did not answer." },
+	{ "nodialtone", ERROR_NO_DIALTONE, "There is no dial tone." },
+	{ "timeout", ERROR_PPP_TIMEOUT, "The remote computer did not respond in time." },
+	{ "noresponse", ERROR_PPP_NO_RESPONSE, "The remote computer does not respond." },
+	{ NULL, ERROR_AUTHENTICATION_FAILURE, "The user name or password was refused." },
+	{ NULL, ERROR_CANNOT_FIND_PHONEBOOK_ENTRY, "The phonebook entry was not found." },
+	{ NULL, ERROR_BUFFER_TOO_SMALL, "The buffer is too small." },
+	{ NULL, ERROR_INVALID_HANDLE, "The connection handle is invalid." },
+};
 
 typedef struct
 {
@@ -53,12 +81,19 @@ typedef struct
 	char name[RAS_MaxEntryName + 1];
 	char user[UNLEN + 1];
 	char password[PWLEN + 1];
+	char answer[32];
 } Entry;
+
+typedef void (*RasDialFunc1)(void *hrasconn, unsigned int msg, int state, int error, int extendedError);
 
 typedef struct
 {
-	uintptr_t handle;        /* 0: the slot is free */
+	uintptr_t handle;        /* 0: ended */
+	int dialing;             /* its dial thread still runs */
 	char entry[RAS_MaxEntryName + 1];
+	char user[UNLEN + 1];
+	char password[PWLEN + 1];
+	RasDialFunc1 notifier;
 	void *events[MAX_EVENTS];
 	int eventCount;
 } Connection;
@@ -67,6 +102,8 @@ int SetEvent(void *event);   /* kernel32 stand-in */
 
 static Connection connections[MAX_CONNECTIONS];
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_cond_t hungUp = PTHREAD_COND_INITIALIZER;
+static uintptr_t lastHandle;
 
 static void note(const char *entry, const char *what)
 {
@@ -90,6 +127,7 @@ static void end_connection(Connection *c, const char *why)
 	note(c->entry, why);
 	for ( int i = 0; i < c->eventCount; i++ ) SetEvent(c->events[i]);
 	c->handle = 0;
+	pthread_cond_broadcast(&hungUp);
 }
 
 /* Reads the phonebook into a new array (free it); returns the number of entries. */
@@ -118,6 +156,7 @@ static int read_phonebook(Entry **out)
 			*eq = 0;
 			if ( !strcmp(line, "User") ) snprintf(e[n - 1].user, UNLEN + 1, "%s", eq + 1);
 			else if ( !strcmp(line, "Password") ) snprintf(e[n - 1].password, PWLEN + 1, "%s", eq + 1);
+			else if ( !strcmp(line, "Answer") ) snprintf(e[n - 1].answer, sizeof e[n - 1].answer, "%s", eq + 1);
 		}
 	}
 	fclose(f);
@@ -181,4 +220,82 @@ int RasHangUp(void *handle)
 	if ( c ) end_connection(c, "hung up");
 	pthread_mutex_unlock(&lock);
 	return c ? 0 : ERROR_INVALID_HANDLE;
+}
+
+/* What the far end of the entry does now: 0 to answer, else the error. */
+static int far_end(const char *name, Entry *e)
+{
+	if ( !find_entry(name, e) ) return ERROR_CANNOT_FIND_PHONEBOOK_ENTRY;
+	for ( int i = 0; outcomes[i].answer; i++ )
+		if ( !strcmp(e->answer, outcomes[i].answer) ) return outcomes[i].error;
+	return 0;
+}
+
+/* Waits about a second; returns 0 when the connection was hung up meanwhile. Call with the lock held. */
+static int still_up(Connection *c, uintptr_t handle)
+{
+	struct timespec until;
+	clock_gettime(CLOCK_REALTIME, &until);
+	until.tv_sec += 1;
+	while ( c->handle == handle && pthread_cond_timedwait(&hungUp, &lock, &until) == 0 ) ;
+	return c->handle == handle;
+}
+
+static void *dial_thread(void *arg)
+{
+	Connection *c = arg;
+	uintptr_t handle = c->handle;
+	char line[64];
+	Entry e;
+	pthread_mutex_lock(&lock);
+	c->notifier((void *)handle, WM_RASDIALEVENT, RASCS_ConnectDevice, 0, 0);
+	if ( still_up(c, handle) )
+	{
+		int error = far_end(c->entry, &e);
+		if ( !error && (strcmp(c->user, e.user) || strcmp(c->password, e.password)) ) error = ERROR_AUTHENTICATION_FAILURE;
+		snprintf(line, sizeof line, error ? "failed with error %d" : "connected", error);
+		note(c->entry, line);
+		c->notifier((void *)handle, WM_RASDIALEVENT, error ? RASCS_ConnectDevice : RASCS_Connected, error, 0);
+		while ( !error && still_up(c, handle) )
+			if ( far_end(c->entry, &e) ) end_connection(c, "line dropped: the far end hung up");
+	}
+	c->dialing = 0;
+	pthread_mutex_unlock(&lock);
+	return NULL;
+}
+
+int RasDial(void *extensions, const char *phonebook, RASDIALPARAMS *p, int notifierType, RasDialFunc1 notifier, void **lphRasConn)
+{
+	pthread_t thread;
+	Connection *c = NULL;
+	pthread_mutex_lock(&lock);
+	for ( int i = 0; i < MAX_CONNECTIONS && !c; i++ )
+		if ( !connections[i].handle && !connections[i].dialing ) c = &connections[i];
+	if ( c )
+	{
+		memset(c, 0, sizeof *c);
+		c->handle = ++lastHandle;
+		c->dialing = 1;
+		strcpy(c->entry, p->szEntryName);
+		strcpy(c->user, p->szUserName);
+		strcpy(c->password, p->szPassword);
+		c->notifier = notifier;
+		*lphRasConn = (void *)c->handle;
+		note(c->entry, "dialing");
+		pthread_create(&thread, NULL, dial_thread, c);
+		pthread_detach(thread);
+	}
+	pthread_mutex_unlock(&lock);
+	return c ? 0 : ERROR_INVALID_PARAMETER;
+}
+
+int RasGetErrorString(unsigned int error, char *text, int size)
+{
+	for ( unsigned int i = 0; i < sizeof outcomes / sizeof outcomes[0]; i++ )
+		if ( outcomes[i].error == (int)error )
+		{
+			snprintf(text, size, "%s", outcomes[i].text);
+			return 0;
+		}
+	return ERROR_INVALID_PARAMETER;
 }

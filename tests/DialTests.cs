@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using static AutoWakeUp.Tests.TimerTests;
+
+namespace AutoWakeUp.Tests
+{
+	public class DialTests
+	{
+		[DllImport("rasapi32.dll")]
+		static extern int RasConnectionNotification(IntPtr hrasconn, IntPtr hEvent, int dwFlags);
+
+		// True while the stand-in still holds the connection.
+		static bool Open(IntPtr connection) => RasConnectionNotification(connection, IntPtr.Zero, 0) == 0;
+
+		static IntPtr Connection(FormHost app) => (IntPtr)typeof(global::AutoWakeUp.AutoWakeUp)
+			.GetField("h_ras", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app.Form);
+
+		static void Settings(FormHost app, string password, string url = "", int retries = 4)
+		{
+			app.Do(() =>
+			{
+				app.Get<TextBox>("TBOX_PASS").Text = password;
+				app.Get<TextBox>("TBOX_DOWNLOAD").Text = url;
+				app.Get<TextBox>("TBOX_SAVEIN").Text = app.Dir;
+				app.Get<NumericUpDown>("NUPDOWN_NRESPONSE").Value = retries;
+				app.Get<NumericUpDown>("NUPDOWN_PLBUSY").Value = 3;
+				app.Get<NumericUpDown>("NUPDOWN_UPINVALID").Value = 3;
+			});
+		}
+
+		[Fact]
+		public void ConnectsRunsDownloadsAndHangsUpAfterDownload()
+		{
+			using ( var app = new FormHost(Phonebook) )
+			{
+				var body = new byte[300000];
+				new Random(2).NextBytes(body);
+				string mark = AddProgram(app);
+				var status = app.Get<TextBox>("TBOX_STATUS");
+				Settings(app, "pw1", Serve(body, "data.bin", 50));
+				app.Do(() => app.Get<CheckBox>("CHKBOX_DISCONNECT").Checked = true);
+				Arm(app, 1);
+				Assert.True(WaitFor(() => status.Text.StartsWith("Downloading file"), 30), status.Text);
+				IntPtr connection = Connection(app);
+				Assert.True(Open(connection));
+				Assert.True(File.Exists(mark));
+				Assert.True(WaitFor(() => status.Text.Contains("Download completed"), 30), status.Text);
+				Assert.True(WaitFor(() => !Open(connection), 5));
+				// The run forgets the connection once it has seen the hang-up.
+				Assert.True(WaitFor(() => Connection(app) == IntPtr.Zero, 10));
+				Assert.Equal(body, File.ReadAllBytes(Path.Combine(app.Dir, "data.bin")));
+			}
+		}
+
+		[Theory]
+		[InlineData("Answer=busy\n", "pw1", "Phone line is busy; dialing 3 seconds later.")]
+		[InlineData("", "wrong", "Invalid username/password; dialing 3 seconds later.")]
+		public void RefusedDialIsRetriedWithoutLimit(string answer, string password, string message)
+		{
+			using ( var app = new FormHost(Phonebook + answer) )
+			{
+				string mark = AddProgram(app), last = "";
+				var status = app.Get<TextBox>("TBOX_STATUS");
+				int refused = 0;
+				Settings(app, password, retries: 0);
+				Arm(app, 1);
+				Assert.True(WaitFor(() =>
+				{
+					string now = status.Text;
+					if ( now == message && last != message ) refused++;
+					last = now;
+					return refused == 2;
+				}, 30), status.Text);
+				app.WritePhonebook("[Office]\nUser=alice\nPassword=" + password + "\n");
+				Assert.True(app.WaitClosed(20000), status.Text);
+				Assert.True(WaitFor(() => File.Exists(mark), 5));
+			}
+		}
+
+		[Theory]
+		[InlineData("noanswer", true, "The remote computer did not answer.")]
+		[InlineData("nodialtone", false, "There is no dial tone.")]
+		public void FailedDialEndsWithErrorText(string answer, bool retried, string text)
+		{
+			using ( var app = new FormHost(Phonebook + "Answer=" + answer + "\n") )
+			{
+				string mark = AddProgram(app);
+				var status = app.Get<TextBox>("TBOX_STATUS");
+				bool sawRetry = false;
+				Settings(app, "pw1", retries: 1);
+				Arm(app, 1);
+				Assert.True(WaitFor(() =>
+				{
+					sawRetry |= status.Text == "No response from remote computer, remaining number of retries : 1";
+					return status.Text.StartsWith("Operations canceled");
+				}, 30), status.Text);
+				Assert.Equal("Operations canceled, dialing error :\n" + text, status.Text.Replace("\r", ""));
+				Assert.Equal(retried, sawRetry);
+				Thread.Sleep(1000);
+				Assert.False(File.Exists(mark));
+			}
+		}
+
+		[Fact]
+		public void DroppedLineCancelsDownload()
+		{
+			using ( var app = new FormHost(Phonebook) )
+			{
+				var status = app.Get<TextBox>("TBOX_STATUS");
+				Settings(app, "pw1", Serve(new byte[2000000], "data.bin", 100));
+				Arm(app, 1);
+				Assert.True(WaitFor(() => status.Text.StartsWith("Downloading file"), 30), status.Text);
+				app.WritePhonebook(Phonebook + "Answer=noanswer\n");
+				Assert.True(WaitFor(() => status.Text.Contains(" - Download canceled, Connection disconnected on : "), 10), status.Text);
+				Assert.DoesNotContain("completed", status.Text);
+			}
+		}
+
+		[Fact]
+		public void ExitWhileDialingHangsUpAndCloses()
+		{
+			using ( var app = new FormHost(Phonebook) )
+			{
+				string mark = AddProgram(app);
+				var status = app.Get<TextBox>("TBOX_STATUS");
+				Settings(app, "pw1");
+				Arm(app, 1);
+				Assert.True(WaitFor(() => status.Text == "Dialing...", 30), status.Text);
+				Thread.Sleep(200);
+				IntPtr connection = Connection(app);
+				app.Do(() => app.Get<Button>("BUTT_EXIT").PerformClick());
+				Assert.True(app.WaitClosed(15000));
+				Assert.False(Open(connection));
+				Thread.Sleep(2000);
+				Assert.False(File.Exists(mark));
+			}
+		}
+	}
+}
