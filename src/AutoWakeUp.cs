@@ -13,8 +13,9 @@ namespace AutoWakeUp
 {
 	/// <summary>
 	/// Main form. It arms a waitable timer that wakes the PC, and after it fires it optionally
-	/// dials a RAS entry, starts the listed programs and downloads one file. The timer, RAS and
-	/// WebClient callbacks run on thread-pool threads and update the controls directly.
+	/// dials a RAS entry, starts the listed programs and downloads one file. The timer and RAS
+	/// callbacks run on thread-pool threads and update the controls directly; the WebClient events
+	/// run on the UI thread.
 	/// </summary>
 	public class AutoWakeUp : System.Windows.Forms.Form
 	{
@@ -581,9 +582,8 @@ namespace AutoWakeUp
 		public AutoWakeUp()
 		{
 			InitializeComponent();
-			// The timer, RAS and WebClient callbacks all write to controls from threads other than
-			// the UI thread. Turning this check off stops those writes from throwing
-			// InvalidOperationException.
+			// The timer and RAS callbacks write to controls from threads other than the UI thread.
+			// Turning this check off stops those writes from throwing InvalidOperationException.
 			Control.CheckForIllegalCrossThreadCalls = false;
 			
 			//Initialize nauturals
@@ -835,10 +835,11 @@ namespace AutoWakeUp
 				{
 					this.TBOX_STATUS.Text += " - Download canceled, Connection disconnected on : " 
 					+ System.DateTime.Now.ToString();
-					// The completion handler is detached before cancelling. That stops the cancelled
-					// download from appending an abort message or calling RasHangUp on a connection
-					// that is already gone.
+					// The completion and progress handlers are detached before cancelling. That stops
+					// the cancelled download from appending an abort message, calling RasHangUp on a
+					// connection that is already gone, or writing a late progress over this message.
 					download_client.DownloadFileCompleted-=new AsyncCompletedEventHandler(this.download_client_DownloadFileCompleted);
+					download_client.DownloadProgressChanged-=new DownloadProgressChangedEventHandler(this.download_client_DownloadProgressChanged);
 					download_client.CancelAsync();
 				}
 			});
