@@ -3,7 +3,9 @@
  * (kernel32.dll), which these machines lack. It is not the real kernel: it holds only the calls
  * that AutoWakeUp makes, and prints a line to standard error for each thing that the real one would
  * do to the machine. Mono maps kernel32.dll to the process's own symbols, so it is preloaded:
- * LD_PRELOAD=stubs/libkernel32.so.
+ * LD_PRELOAD=stubs/libkernel32.so. As in Windows, each thread has its own execution state, and the
+ * machine stays awake while any thread holds ES_SYSTEM_REQUIRED; CallNtPowerInformation, which Windows
+ * has in powrprof.dll, tells the machine's state.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -34,7 +36,8 @@ typedef struct
 static Object objects[MAX_OBJECTS];
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t changed = PTHREAD_COND_INITIALIZER;
-static unsigned int executionState;
+static __thread unsigned int executionState;   /* this thread's */
+static int systemRequired;                     /* threads that hold ES_SYSTEM_REQUIRED */
 
 /* A handle is the slot's index plus one, so 0 stays the null handle. Call with the lock held. */
 static uintptr_t new_object(int kind)
@@ -63,14 +66,26 @@ static void note(const char *what)
 
 unsigned int SetThreadExecutionState(unsigned int flags)
 {
-	char line[64];
+	char line[96];
 	pthread_mutex_lock(&lock);
 	unsigned int previous = executionState;
+	systemRequired += (int)(flags & 1) - (int)(previous & 1);
 	executionState = flags;
+	snprintf(line, sizeof line, "execution state of a thread set to 0x%08X; %s", flags,
+	         systemRequired ? "the machine stays awake" : "the machine may sleep");
 	pthread_mutex_unlock(&lock);
-	snprintf(line, sizeof line, "execution state set to 0x%08X", flags);
 	note(line);
 	return previous;
+}
+
+/* Only SystemExecutionState (16): ES_SYSTEM_REQUIRED while any thread holds it. */
+int CallNtPowerInformation(int level, void *input, unsigned int inputLength, unsigned int *output, unsigned int outputLength)
+{
+	if ( level != 16 || outputLength < sizeof *output ) return -1;
+	pthread_mutex_lock(&lock);
+	*output = systemRequired ? 1 : 0;
+	pthread_mutex_unlock(&lock);
+	return 0;
 }
 
 void *CreateWaitableTimer(void *attributes, int manualReset, const char *name)

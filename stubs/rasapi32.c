@@ -9,9 +9,10 @@
  *   Answer=busy      what the far end does when it is dialed now: connect (the default), busy,
  *                    noanswer, timeout, noresponse or nodialtone
  *
- * The far end accepts only the entry's User with its Password. RasDial dials on a thread of its
- * own for about a second and tells the outcome to a RasDialFunc1 notifier. While a connection
- * stands, its entry is read again about once a second: when the entry is gone, or its Answer is no
+ * The far end accepts only the entry's User with its Password. RasDial returns
+ * ERROR_CANNOT_FIND_PHONEBOOK_ENTRY at once for an entry that the phonebook lacks; else it dials
+ * on a thread of its own for about a second and tells the outcome to a RasDialFunc1 notifier.
+ * While a connection stands, its entry is read again about once a second: when the entry is gone, or its Answer is no
  * longer connect, the far end has hung up. It keeps a table of connections. RasHangUp ends one and signals the events that
  * RasConnectionNotification registered for it, through SetEvent of the kernel32 stand-in, which is
  * preloaded. It prints a line to standard error for each thing that the real one would do to the
@@ -241,25 +242,41 @@ static int still_up(Connection *c, uintptr_t handle)
 	return c->handle == handle;
 }
 
+/* Watches a standing connection for the far end hanging up. It calls no managed code, so Mono
+ * does not wait for it when the program ends with the connection up. */
+static void *watch_thread(void *arg)
+{
+	Connection *c = arg;
+	Entry e;
+	pthread_mutex_lock(&lock);
+	uintptr_t handle = c->handle;
+	while ( handle && still_up(c, handle) )
+		if ( far_end(c->entry, &e) ) end_connection(c, "line dropped: the far end hung up");
+	c->dialing = 0;
+	pthread_mutex_unlock(&lock);
+	return NULL;
+}
+
 static void *dial_thread(void *arg)
 {
 	Connection *c = arg;
 	uintptr_t handle = c->handle;
 	char line[64];
 	Entry e;
+	pthread_t watcher;
+	int error = 1;
 	pthread_mutex_lock(&lock);
 	c->notifier((void *)handle, WM_RASDIALEVENT, RASCS_ConnectDevice, 0, 0);
 	if ( still_up(c, handle) )
 	{
-		int error = far_end(c->entry, &e);
+		error = far_end(c->entry, &e);
 		if ( !error && (strcmp(c->user, e.user) || strcmp(c->password, e.password)) ) error = ERROR_AUTHENTICATION_FAILURE;
 		snprintf(line, sizeof line, error ? "failed with error %d" : "connected", error);
 		note(c->entry, line);
 		c->notifier((void *)handle, WM_RASDIALEVENT, error ? RASCS_ConnectDevice : RASCS_Connected, error, 0);
-		while ( !error && still_up(c, handle) )
-			if ( far_end(c->entry, &e) ) end_connection(c, "line dropped: the far end hung up");
 	}
-	c->dialing = 0;
+	if ( error || pthread_create(&watcher, NULL, watch_thread, c) ) c->dialing = 0;
+	else pthread_detach(watcher);
 	pthread_mutex_unlock(&lock);
 	return NULL;
 }
@@ -268,6 +285,8 @@ int RasDial(void *extensions, const char *phonebook, RASDIALPARAMS *p, int notif
 {
 	pthread_t thread;
 	Connection *c = NULL;
+	Entry e;
+	if ( !find_entry(p->szEntryName, &e) ) return ERROR_CANNOT_FIND_PHONEBOOK_ENTRY;
 	pthread_mutex_lock(&lock);
 	for ( int i = 0; i < MAX_CONNECTIONS && !c; i++ )
 		if ( !connections[i].handle && !connections[i].dialing ) c = &connections[i];
