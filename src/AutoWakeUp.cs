@@ -667,30 +667,39 @@ namespace AutoWakeUp
 			this.CHKBOX_SETTIMER.Enabled = false;
 			// This keeps the system from sleeping again while dialing, running programs and
 			// downloading. The flag stays set until the call with ES_CONTINUOUS alone in
-			// rwt_checkDisconnection.
-			SetThreadExecutionState( ES_CONTINUOUS | ES_SYSTEM_REQUIRED);
+			// rwt_checkDisconnection. The flag belongs to the thread that sets it, so both calls
+			// run on the UI thread.
+			this.BeginInvoke((MethodInvoker)delegate
+			{
+				SetThreadExecutionState( ES_CONTINUOUS | ES_SYSTEM_REQUIRED);
+			});
 			this.TBOX_STATUS.Text = "Starting after wake up...";
 			this.cancelTimer();
 			if ( this.CHKBOX_DIAL.Checked )
 			{
 				StringBuilder rasErr = new StringBuilder(512);
 				RASDIALPARAMS rdp = new RASDIALPARAMS();
-				rdp.szEntryName = CBOX_CONNS.SelectedItem.ToString();
+				// Text is "" when the phonebook has no entries, and dialing it fails.
+				rdp.szEntryName = CBOX_CONNS.Text;
 				rdp.szPassword = this.conn_pass;
 				rdp.szUserName = this.conn_user;
 				RasDialFunc1 cbrun = new RasDialFunc1(rasDialCallBack);
 				int retry_count = (int)this.NUPDOWN_NRESPONSE.Value;
 				do
 				{
+					// Exit during a retry pause ends the run before another dial.
+					if ( butt_exit_clicked ) return;
 					this.TBOX_STATUS.Text = "Dialing...";
 					//Reset Event
 					dial_res = RasReturn.SUCCESS;
 					h_ras = IntPtr.Zero;
 					//Dial
-					RasDial(IntPtr.Zero, null, rdp, 1, cbrun, ref h_ras);
-					// This blocks until rasDialCallBack signals a connection or an error.
+					int dial_ret = RasDial(IntPtr.Zero, null, rdp, 1, cbrun, ref h_ras);
+					// An error that RasDial returns itself comes with no callback. Otherwise this
+					// blocks until rasDialCallBack signals a connection or an error.
 					// FormClosing also sets the event, so closing the form releases this wait.
-					dial_end_arevent.WaitOne();
+					if ( dial_ret != 0 ) dial_res = (RasReturn)dial_ret;
+					else dial_end_arevent.WaitOne();
 					// When the wait ended because of Exit, the run stops without retrying,
 					// hanging up or starting the programs here.
 					if ( butt_exit_clicked ) return;
@@ -814,8 +823,8 @@ namespace AutoWakeUp
 		private void download_client_DownloadFileCompleted(
 			object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 		{
-			if ( !e.Cancelled ) this.TBOX_STATUS.Text += " - Download completed on " + System.DateTime.Now.ToString();
-			if ( e.Cancelled && !this.butt_exit_clicked )
+			if ( !e.Cancelled && e.Error == null ) this.TBOX_STATUS.Text += " - Download completed on " + System.DateTime.Now.ToString();
+			if ( ( e.Cancelled || e.Error != null ) && !this.butt_exit_clicked )
 				this.TBOX_STATUS.Text += " - Download aborted on " + System.DateTime.Now.ToString() + ", Error : "
 					+ e.Error.Message;
 			// After Exit, FormClosing decides whether to hang up, so nothing is done here.
@@ -850,7 +859,10 @@ namespace AutoWakeUp
 				// again before the optional hibernate.
 				Thread.Sleep(3000);
 				h_ras = IntPtr.Zero;
-				SetThreadExecutionState(ES_CONTINUOUS);
+				this.BeginInvoke((MethodInvoker)delegate
+				{
+					SetThreadExecutionState(ES_CONTINUOUS);
+				});
 				//Hibernate
 				if ( this.CHKBOX_HIBERNATE.Checked )
 					Application.SetSuspendState(PowerState.Hibernate,false,false);
@@ -905,6 +917,9 @@ namespace AutoWakeUp
 				else // Unchecked
 				{
 					this.cancelTimer();
+					// The stored credentials go back into the boxes, so arming again keeps them.
+					this.TBOX_USER.Text = this.conn_user;
+					this.TBOX_PASS.Text = this.conn_pass;
 					this.GBOX_ALL.Enabled = true;
 					this.TBOX_STATUS.Text = "Idle";
 				}

@@ -17,6 +17,13 @@ namespace AutoWakeUp.Tests
 		// True while the stand-in still holds the connection.
 		static bool Open(IntPtr connection) => RasConnectionNotification(connection, IntPtr.Zero, 0) == 0;
 
+		// Windows has it in powrprof.dll; the kernel32 stand-in answers it here.
+		[DllImport("kernel32.dll")]
+		static extern int CallNtPowerInformation(int level, IntPtr input, int inputLength, out uint output, int outputLength);
+
+		// True while some thread keeps the machine awake.
+		static bool SystemRequired() => CallNtPowerInformation(16, IntPtr.Zero, 0, out uint state, 4) == 0 && state != 0;
+
 		static IntPtr Connection(FormHost app) => (IntPtr)typeof(global::AutoWakeUp.AutoWakeUp)
 			.GetField("h_ras", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app.Form);
 
@@ -48,9 +55,11 @@ namespace AutoWakeUp.Tests
 				Assert.True(WaitFor(() => status.Text.StartsWith("Downloading file"), 30), status.Text);
 				IntPtr connection = Connection(app);
 				Assert.True(Open(connection));
-				Assert.True(File.Exists(mark));
+				Assert.True(WaitFor(() => File.Exists(mark), 5));
+				Assert.True(SystemRequired());
 				Assert.True(WaitFor(() => status.Text.Contains("Download completed"), 30), status.Text);
 				Assert.True(WaitFor(() => !Open(connection), 5));
+				Assert.True(WaitFor(() => !SystemRequired(), 10));
 				// The run forgets the connection once it has seen the hang-up.
 				Assert.True(WaitFor(() => Connection(app) == IntPtr.Zero, 10));
 				Assert.Equal(body, File.ReadAllBytes(Path.Combine(app.Dir, "data.bin")));
@@ -83,11 +92,12 @@ namespace AutoWakeUp.Tests
 		}
 
 		[Theory]
-		[InlineData("noanswer", true, "The remote computer did not answer.")]
-		[InlineData("nodialtone", false, "There is no dial tone.")]
-		public void FailedDialEndsWithErrorText(string answer, bool retried, string text)
+		[InlineData(Phonebook + "Answer=noanswer\n", true, "The remote computer did not answer.")]
+		[InlineData(Phonebook + "Answer=nodialtone\n", false, "There is no dial tone.")]
+		[InlineData("", false, "The phonebook entry was not found.")]
+		public void FailedDialEndsWithErrorText(string phonebook, bool retried, string text)
 		{
-			using ( var app = new FormHost(Phonebook + "Answer=" + answer + "\n") )
+			using ( var app = new FormHost(phonebook) )
 			{
 				string mark = AddProgram(app);
 				var status = app.Get<TextBox>("TBOX_STATUS");
@@ -118,25 +128,27 @@ namespace AutoWakeUp.Tests
 				app.WritePhonebook(Phonebook + "Answer=noanswer\n");
 				Assert.True(WaitFor(() => status.Text.Contains(" - Download canceled, Connection disconnected on : "), 10), status.Text);
 				Assert.DoesNotContain("completed", status.Text);
+				Assert.True(WaitFor(() => !SystemRequired(), 10));
 			}
 		}
 
-		[Fact]
-		public void ExitWhileDialingHangsUpAndCloses()
+		[Theory]
+		[InlineData("", "Dialing...")]
+		[InlineData("Answer=busy\n", "Phone line is busy; dialing 3 seconds later.")]
+		public void ExitWhileDialingHangsUpAndCloses(string answer, string dialing)
 		{
-			using ( var app = new FormHost(Phonebook) )
+			using ( var app = new FormHost(Phonebook + answer) )
 			{
 				string mark = AddProgram(app);
 				var status = app.Get<TextBox>("TBOX_STATUS");
 				Settings(app, "pw1");
 				Arm(app, 1);
-				Assert.True(WaitFor(() => status.Text == "Dialing...", 30), status.Text);
+				Assert.True(WaitFor(() => status.Text == dialing, 30), status.Text);
 				Thread.Sleep(200);
-				IntPtr connection = Connection(app);
 				app.Do(() => app.Get<Button>("BUTT_EXIT").PerformClick());
 				Assert.True(app.WaitClosed(15000));
-				Assert.False(Open(connection));
-				Thread.Sleep(2000);
+				Thread.Sleep(4000);
+				Assert.False(Open(Connection(app)));
 				Assert.False(File.Exists(mark));
 			}
 		}

@@ -134,6 +134,24 @@ namespace AutoWakeUp.Tests
 		}
 
 		[Fact]
+		public void FailedDownloadShowsError()
+		{
+			using ( var app = new FormHost(Phonebook) )
+			{
+				var status = app.Get<TextBox>("TBOX_STATUS");
+				app.Do(() =>
+				{
+					app.Get<CheckBox>("CHKBOX_DIAL").Checked = false;
+					app.Get<TextBox>("TBOX_DOWNLOAD").Text = Serve(new byte[1000], "data.bin");
+					app.Get<TextBox>("TBOX_SAVEIN").Text = Path.Combine(app.Dir, "missing");
+				});
+				Arm(app, 1);
+				Assert.True(WaitFor(() => status.Text.Contains(" - Download aborted on "), 30), status.Text);
+				Assert.DoesNotContain("completed", status.Text);
+			}
+		}
+
+		[Fact]
 		public void RunWithoutDownloadClosesWindow()
 		{
 			using ( var app = new FormHost(Phonebook) )
