@@ -824,7 +824,7 @@ namespace AutoWakeUp
 			object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 		{
 			if ( !e.Cancelled && e.Error == null ) this.TBOX_STATUS.Text += " - Download completed on " + System.DateTime.Now.ToString();
-			if ( ( e.Cancelled || e.Error != null ) && !this.butt_exit_clicked )
+			else if ( !this.butt_exit_clicked )
 				this.TBOX_STATUS.Text += " - Download aborted on " + System.DateTime.Now.ToString() + ", Error : "
 					+ e.Error.Message;
 			// After Exit, FormClosing decides whether to hang up, so nothing is done here.
