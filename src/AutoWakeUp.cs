@@ -607,11 +607,11 @@ namespace AutoWakeUp
 			int entries_num;
 			
             //Call and check the size first then take the actual size and call the api
-			RasReturn v_res = RasEnumEntries(null, null, buff, ref size, out entries_num);
+			RasReturn enum_res = RasEnumEntries(null, null, buff, ref size, out entries_num);
 			// The first call uses a one-entry buffer. When it is too small, size comes back as the
 			// bytes needed and entries_num as the count, e.g. 3 entries gives an array of 3. With
 			// one or zero entries the first call is enough.
-			if ( v_res == RasReturn.ERROR_BUFFER_TOO_SMALL )
+			if ( enum_res == RasReturn.ERROR_BUFFER_TOO_SMALL )
 			{
 				buff = new RASENTRYNAME[entries_num];
 				// RAS reads the version from dwSize of the first element, so it must be set on
@@ -623,9 +623,9 @@ namespace AutoWakeUp
             //Shown it to user
 			if ( entries_num > 0 )
 			{
-				foreach ( RASENTRYNAME enw in buff )
+				foreach ( RASENTRYNAME entry in buff )
 				{
-					this.CBOX_CONNS.Items.Add(enw.szEntryName);
+					this.CBOX_CONNS.Items.Add(entry.szEntryName);
 				}
 				// Setting the index raises SelectedIndexChanged, which fills the user name box
 				// with the stored name for that entry.
@@ -932,8 +932,8 @@ namespace AutoWakeUp
 			this.TBOX_USER.Update();
 			RASDIALPARAMS rasdp = new RASDIALPARAMS();
 			rasdp.szEntryName = CBOX_CONNS.SelectedItem.ToString();
-			bool md;
-			RasGetEntryDialParams(null, rasdp, out md);
+			bool has_password;
+			RasGetEntryDialParams(null, rasdp, out has_password);
 			this.TBOX_USER.Text = rasdp.szUserName;
 		}
 
