@@ -157,12 +157,12 @@ namespace AutoWakeUp
 			out IntPtr phNewWaitObject, //Returned Wait Handle
 			IntPtr hObject, //Handle To The Object To Wait
 			Delegate Callback, // Function To Execute
-			IntPtr Context, //Project To The Callback Function
+			IntPtr Context, //Parameter For The Callback Function
 			uint dwMilliseconds, //When To Wait (-1 For Infinite)
 			uint dwFlags // Wait Flag(WT_EXECUTEONLYONCE 0x00000008)
 		);
 
-		const uint INFINITE = 0xFFFFFFFF;  // Gain Exclusive Use Of Scheduler
+		const uint INFINITE = 0xFFFFFFFF;  // Wait Without Time-out
 		const int WT_EXECUTEONLYONCE	= 	0x00000008;
 
 		[DllImport("kernel32.dll", CharSet = CharSet.Auto)]
@@ -786,7 +786,7 @@ namespace AutoWakeUp
 					wt_handle = CreateEvent(IntPtr.Zero,false,false,null);
 					//Register Event
 					RegisterWaitForSingleObject(out rwt_handle, wt_handle, cb_wot, IntPtr.Zero, INFINITE, WT_EXECUTEONLYONCE);
-					RasConnectionNotification((IntPtr)h_ras, wt_handle, RASCN_Disconnection);
+					RasConnectionNotification(h_ras, wt_handle, RASCN_Disconnection);
 					//Extract File Name
 					HttpWebRequest httpWR = (HttpWebRequest)WebRequest.Create(TBOX_DOWNLOAD.Text);
 					string file = httpWR.Address.LocalPath;
