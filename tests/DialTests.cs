@@ -107,9 +107,9 @@ namespace AutoWakeUp.Tests
 				Assert.True(WaitFor(() =>
 				{
 					sawRetry |= status.Text == "No response from remote computer, remaining number of retries : 1";
-					return status.Text.StartsWith("Operations canceled");
+					// Mono fills a multi-line text box a line at a time, so the whole text is waited for.
+					return status.Text.Replace("\r", "") == "Operations canceled, dialing error :\n" + text;
 				}, 30), status.Text);
-				Assert.Equal("Operations canceled, dialing error :\n" + text, status.Text.Replace("\r", ""));
 				Assert.Equal(retried, sawRetry);
 				Thread.Sleep(1000);
 				Assert.False(File.Exists(mark));
