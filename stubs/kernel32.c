@@ -15,6 +15,8 @@
 
 #define MAX_OBJECTS 256
 #define FILETIME_UNIX_EPOCH 116444736000000000LL
+#define ES_SYSTEM_REQUIRED 1
+#define SystemExecutionState 16   /* CallNtPowerInformation level */
 
 enum { FREE, TIMER, EVENT, WAIT };
 
@@ -69,7 +71,7 @@ unsigned int SetThreadExecutionState(unsigned int flags)
 	char line[96];
 	pthread_mutex_lock(&lock);
 	unsigned int previous = executionState;
-	systemRequired += (int)(flags & 1) - (int)(previous & 1);
+	systemRequired += (int)(flags & ES_SYSTEM_REQUIRED) - (int)(previous & ES_SYSTEM_REQUIRED);
 	executionState = flags;
 	snprintf(line, sizeof line, "execution state of a thread set to 0x%08X; %s", flags,
 	         systemRequired ? "the machine stays awake" : "the machine may sleep");
@@ -78,12 +80,12 @@ unsigned int SetThreadExecutionState(unsigned int flags)
 	return previous;
 }
 
-/* Only SystemExecutionState (16): ES_SYSTEM_REQUIRED while any thread holds it. */
+/* Only SystemExecutionState: ES_SYSTEM_REQUIRED while any thread holds it. */
 int CallNtPowerInformation(int level, void *input, unsigned int inputLength, unsigned int *output, unsigned int outputLength)
 {
-	if ( level != 16 || outputLength < sizeof *output ) return -1;
+	if ( level != SystemExecutionState || outputLength < sizeof *output ) return -1;
 	pthread_mutex_lock(&lock);
-	*output = systemRequired ? 1 : 0;
+	*output = systemRequired ? ES_SYSTEM_REQUIRED : 0;
 	pthread_mutex_unlock(&lock);
 	return 0;
 }
